@@ -5,6 +5,7 @@ using System.Xml.Serialization;
 using System.IO;
 
 using EltaTo.Config;
+using Alvotor.Logging;
 using Alvotor.Utilities.ConfigurationSerializer;
 using EltaTo.AMS.ClientTools.Agent.Video.ImportEx;
 
@@ -138,6 +139,38 @@ namespace EltaTo.AMS.VideoImportUtility2
         /// Defaults to true, so the no-server warning stays enabled until this is set to false.
         /// </summary>
         private bool _warning_DlgStorageLocation_NoAmsServer = true;
+
+
+        [RobustConfigurationMember]
+        public LogLevel LogFilter
+        {
+            get
+            {
+                return _logFilter;
+            }
+            set
+            {
+                _logFilter = value;
+                NotifyOnPropertyChanged("LogFilter");
+            }
+        }
+        LogLevel _logFilter = LogLevel.Warning;
+
+
+        [RobustConfigurationMember]
+        public LogLevel SnebsLogFilter
+        {
+            get
+            {
+                return _snebsLogFilter;
+            }
+            set
+            {
+                _snebsLogFilter = value;
+                NotifyOnPropertyChanged("SnebsLogFilter");
+            }
+        }
+        LogLevel _snebsLogFilter = LogLevel.Warning;
 
 
         /// <summary>

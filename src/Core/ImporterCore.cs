@@ -9,14 +9,12 @@ namespace EltaTo.AMS.VideoImportUtility2.Core
     using Alvotor.Logging;
     using Alvotor.Utilities.Extensions;
     using Alvotor.Utilities.Internationalization;
-    using Akemi.Client;
     using EltaTo.AMS.ClientTools;
     using EltaTo.AMS.ClientTools.Agent.Storage;
     using EltaTo.AMS.ClientTools.Agent.Video.Browser.List;
     using EltaTo.Media.Generic;
     using EltaTo.Media.Video;
     using EltaTo.SNEBS;
-    using EltaTo.SNEBS.DNS;
     using EltaTo.Storage;
 
     /// <summary>
@@ -849,9 +847,9 @@ namespace EltaTo.AMS.VideoImportUtility2.Core
                     this._agentStorage.OnComplete += delegate(Object sndr, bool cancelled, Exception error)
                     {
                         this._agentStorage = null;
-                        this.StorageReport = null;
                         if (cancelled)
                         {
+                            this.StorageReport = null;
                             return;
                         }
                     };

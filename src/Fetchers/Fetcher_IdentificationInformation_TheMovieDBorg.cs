@@ -27,7 +27,7 @@ namespace EltaTo.AMS.VideoImportUtility2.Fetchers
                     set { _logSource = value; }
                 }
 
-                public LogLevel _logFilter = LogLevel.warning;
+                public LogLevel _logFilter = LogLevel.Warning;
                 public LogLevel LogFilter
                 {
                     get { return _logFilter; }

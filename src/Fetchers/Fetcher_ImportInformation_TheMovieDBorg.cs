@@ -224,7 +224,7 @@ namespace EltaTo.AMS.VideoImportUtility2.Fetchers
                             // A failed movie search is swallowed and handled like no match, giving
                             // a placeholder from the deduced title and year.
                             searchResults = parameters.Tool.SearchMovies(
-                                current.SourceInfo.DeducedTitle, parameters.Tool.PreferredLanguage, parameters.Tool.IncludeAdult, current.SourceInfo.DeducedMovieYear, 0);
+                                current.SourceInfo.DeducedTitle, parameters.Tool.PreferredLanguage, parameters.Tool.IncludeAdult, current.SourceInfo.DeducedMovieYear, 1);
                         }
                         catch { }
                         if (searchResults != null && searchResults.results.Count > 0)

@@ -239,7 +239,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Dialogs
                 // An empty URL does nothing. Any exception from opening the browser is turned into
                 // an error box.
                 if (!String.IsNullOrEmpty(_url))
-                    Process.Start(_url);
+                    Process.Start(new ProcessStartInfo(_url) { UseShellExecute = true });
             }
             catch
             {
@@ -319,7 +319,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Dialogs
             try
             {
                 if ((tb != null) && !String.IsNullOrEmpty(tb.Text))
-                    Process.Start(tb.Text);
+                    Process.Start(new ProcessStartInfo(tb.Text) { UseShellExecute = true });
             }
             catch
             {

@@ -57,7 +57,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Dialogs
                 try
                 {
                     var ci = System.Globalization.CultureInfo.GetCultureInfo(txtMetadata_Language.Text.Trim());
-                    if (ci != null)
+                    if ((ci != null) && (ci.Name != ""))
                         return ci.TwoLetterISOLanguageName;
                 }
                 catch

@@ -1,6 +1,6 @@
 namespace EltaTo.AMS.VideoImportUtility2.UI.Tools
 {
-    using Alixoft.Utilities.Extensions;
+    using Alvotor.Utilities.Extensions;
 
     using EltaTo.AMS.ClientTools.Agent.Video.Import;
     using EltaTo.Storage;

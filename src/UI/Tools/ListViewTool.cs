@@ -25,8 +25,13 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Tools
 
             foreach (GridViewColumn column in view.Columns)
             {
-                // Only headers set as GridViewColumnHeader objects can match. A column whose
-                // Header is a plain string is skipped, so its text is never found.
+                // A header that is the string itself matches, as does a GridViewColumnHeader
+                // whose Content is that string.
+                if (Equals(column.Header, content))
+                {
+                    return column;
+                }
+
                 var header = column.Header as GridViewColumnHeader;
                 if (header != null)
                 {

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using Alvotor.Utilities.Commands;
 using Alvotor.Utilities.Cryptography;
 using Alvotor.Utilities.Extensions;
 using Alvotor.Utilities.Internationalization;
@@ -20,7 +19,6 @@ using Microsoft.Win32;
 using EltaTo.Media.Video;
 using System.Windows.Controls;
 using System.Windows.Data;
-using Alvotor.Utilities.Logging;
 using EltaTo.Media.Generic;
 using EltaTo.Storage;
 

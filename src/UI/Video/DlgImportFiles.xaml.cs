@@ -1219,7 +1219,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
                     if (dlg.Execute(item.SourceInfo))
                     {
                         item.SourceInfo.DeducedTitle = dlg.Title;
-                        item.SourceInfo.DeducedIsTV = (dlg.Type == MetadataType.TV);
+                        item.SourceInfo.DeducedIsTV = (dlg.Type == MetadataType.TVShow);
                         item.SourceInfo.DeducedMovieYear = dlg.MovieYear;
                         item.SourceInfo.DeducedTVSeason = dlg.TVSeason;
                         item.SourceInfo.DeducedTVEpisode_First = dlg.TVEpisode_First;

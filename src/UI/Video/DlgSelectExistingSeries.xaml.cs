@@ -175,6 +175,8 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
             }
 
             ListView_ConfigureGridView();
+            // Art the cache downloads later redraws the list; unsubscribed in Window_Closed.
+            Core.CoverArtCache.OnCoverArtAvailable += HandleCoverArtAvailable;
 
             Fetch();
         }
@@ -184,6 +186,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
             // Closing by any route, including OK, Cancel or the title bar, stops a fetch still in
             // progress.
             Cancel();
+            Core.CoverArtCache.OnCoverArtAvailable -= HandleCoverArtAvailable;
         }
         #endregion
 

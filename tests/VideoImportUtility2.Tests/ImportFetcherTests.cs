@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using EltaTo.AMS.ClientTools.Agent.Video.Import;
+using EltaTo.AMS.VideoImportUtility2.Fetchers;
+using EltaTo.Media.Video;
+using Xunit;
+
+namespace EltaTo.AMS.VideoImportUtility2.Tests
+{
+    [Collection("MovieDb")]
+    public class ImportFetcherTests : IDisposable
+    {
+        private readonly MovieDbFixture _db;
+        private readonly DirectoryInfo _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "vi2-import-" + Guid.NewGuid().ToString("N")));
+
+        public ImportFetcherTests(MovieDbFixture db)
+        {
+            _db = db;
+        }
+
+        public void Dispose()
+        {
+            _folder.Delete(true);
+        }
+
+        private SourceInformation Source(string name)
+        {
+            FileInfo file = new FileInfo(Path.Combine(_folder.FullName, name));
+            File.WriteAllText(file.FullName, "video");
+            return new SourceInformation(file);
+        }
+
+        [Fact]
+        public async Task FilesAreIdentifiedFromTheCatalogue_AnUnknownTitleGetsItsPlaceholder()
+        {
+            List<SourceInformation> sources = new List<SourceInformation>()
+            {
+                Source("The.Show.S01E02.mkv"),
+                Source("The Matrix (1999).mkv"),
+                Source("No Such Film Anywhere (2003).mkv"),
+            };
+
+            // Called as DlgImportFiles.AddFiles does.
+            List<ImportInformation> found = await MovieDbFixture.Run<List<ImportInformation>>(done =>
+            {
+                Fetcher_ImportInformation_TheMovieDBorg fetcher = new Fetcher_ImportInformation_TheMovieDBorg();
+                fetcher.OnComplete += (sender, results, time, cancelled, error) => MovieDbFixture.Complete(done, results, cancelled, error);
+                fetcher.Start(_db.Tool, sources);
+            });
+
+            Assert.Equal(sources, found.Select(i => i.SourceInfo));
+
+            VMediumBundle show = found[0].IdentificationInfo.MediumBundle;
+            VProgram episode = Assert.Single(show.Programs);
+            Assert.Equal(new[] { 1, 2 }, new[] { episode.Season, episode.Episode });
+            Assert.Equal("Dress Rehearsal", episode.TitleDisplay);
+            Assert.Equal("The Show", show.FindSeriesByGuid(episode.Series).TitleDisplay);
+
+            // The catalogue holds two movies of that title; the year picks the one of 1999.
+            VProgram movie = Assert.Single(found[1].IdentificationInfo.MediumBundle.Programs);
+            Assert.Equal("The Matrix", movie.TitleDisplay);
+            Assert.Equal(1999, movie.ReleaseDate.Year);
+            Assert.True(found[1].IdentificationInfo.HasCoverArt(movie.ArtMD5));
+
+            VProgram placeholder = Assert.Single(found[2].IdentificationInfo.MediumBundle.Programs);
+            Assert.Equal("No Such Film Anywhere", placeholder.TitleDisplay);
+            Assert.Equal(2003, placeholder.ReleaseDate.Year);
+            Assert.True(string.IsNullOrEmpty(placeholder.ArtMD5));
+        }
+    }
+}
