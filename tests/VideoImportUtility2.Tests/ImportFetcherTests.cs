@@ -70,5 +70,29 @@ namespace EltaTo.AMS.VideoImportUtility2.Tests
             Assert.Equal(2003, placeholder.ReleaseDate.Year);
             Assert.True(string.IsNullOrEmpty(placeholder.ArtMD5));
         }
+
+        [Fact]
+        public async Task AnEpisodeRangeIsOneMedium_AnEpisodeTheShowLacksGetsItsPlaceholderWithTheError()
+        {
+            List<SourceInformation> sources = new List<SourceInformation>()
+            {
+                Source("The.Show.S01E03-E04.mkv"),
+                Source("The.Show.S01E09.mkv"),
+            };
+
+            List<ImportInformation> found = await MovieDbFixture.Run<List<ImportInformation>>(done =>
+            {
+                Fetcher_ImportInformation_TheMovieDBorg fetcher = new Fetcher_ImportInformation_TheMovieDBorg();
+                fetcher.OnComplete += (sender, results, time, cancelled, error) => MovieDbFixture.Complete(done, results, cancelled, error);
+                fetcher.Start(_db.Tool, sources);
+            });
+
+            Assert.Equal(new[] { 3, 4 }, found[0].IdentificationInfo.MediumBundle.Programs.Select(p => p.Episode));
+            Assert.Single(found[0].IdentificationInfo.MediumBundle.Series);
+
+            VProgram missing = Assert.Single(found[1].IdentificationInfo.MediumBundle.Programs);
+            Assert.Equal(9, missing.Episode);
+            Assert.Contains("Error = ", missing.TitleDisplay);
+        }
     }
 }
