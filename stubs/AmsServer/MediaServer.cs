@@ -228,7 +228,9 @@ namespace AmsServer
         {
             JsonNode bundle = request["Bundle"] ?? throw new InvalidDataException("Bundle missing");
             Guid location = Guid.Parse((string)request["Location"] ?? "");
-            if (location != _db.StorageGuid)
+            // Guid.Empty: a medium outside the server's storage (a folder of the user's, or
+            // indexed where it is), recorded with its full path.
+            if (location != _db.StorageGuid && location != Guid.Empty)
             {
                 throw new InvalidDataException("Unknown storage location " + location);
             }

@@ -152,9 +152,7 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.ImportEx
             destination.MetadataFile.Directory.Create();
             File.WriteAllText(destination.MetadataFile.FullName, JsonSerializer.Serialize(info.IdentificationInfo.MediumBundle, Indented));
 
-            // Only a server's own location is registered with it (a folder of the user's or an
-            // index-only file is not the server's storage).
-            if (_server != null && destination.Location != null && destination.Location.Guid != Guid.Empty)
+            if (_server != null)
             {
                 Register(info);
             }
@@ -206,7 +204,8 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.ImportEx
 
         /// <summary>
         /// Registers the medium: bundle, cover art (base64 by MD5), location and the media path
-        /// (relative to the location's folder, full when outside it).
+        /// (relative to a server location's folder; full for a folder of the user's or an
+        /// index-only file, whose location is Guid.Empty).
         /// </summary>
         private void Register(ImportInformation info)
         {
@@ -217,12 +216,13 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.ImportEx
                 art[pair.Key] = Convert.ToBase64String(pair.Value.ToArray());
             }
             string target = destination.File != null ? destination.File.FullName : destination.Folder.FullName;
-            string path = Path.GetRelativePath(destination.Path, target);
+            Guid location = destination.Location == null ? Guid.Empty : destination.Location.Guid;
+            string path = location == Guid.Empty ? target : Path.GetRelativePath(destination.Path, target);
             if (path.StartsWith(".."))
             {
                 path = target;
             }
-            _worker.Post("video/import", new { Bundle = info.IdentificationInfo.MediumBundle, Art = art, Location = destination.Location.Guid.ToString(), Path = path });
+            _worker.Post("video/import", new { Bundle = info.IdentificationInfo.MediumBundle, Art = art, Location = location.ToString(), Path = path });
             Log("Registered " + path + " with the media server.", LogLevel.Informational);
         }
 
