@@ -177,7 +177,6 @@ namespace Alvotor.WPF.Internationalization
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             this.TranslateWindow(LanguageManager.GetInstance());
-            if (!LanguageManager.GetInstance().PerformTranslation) return;
             lstLanguages.Focus();
         }
 

@@ -247,7 +247,7 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.Import
 
         public bool IsReleaseDateMissing()
         {
-            return Programs.Any(p => p.ReleaseDate == null || p.ReleaseDate.Year <= 0 || !p.ReleaseDate.IsValid());
+            return Programs.Any(p => p.ReleaseDate == null || !p.ReleaseDate.IsValid());
         }
 
         public bool IsRunningTimeMissing()

@@ -12,8 +12,7 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.ImportEx
     /// <summary>
     /// For each item of a job, in order: copies (or moves) the file, or the disc's folders, to the
     /// destination names in blocks, leaves an index-only file where it is, writes the metadata
-    /// sidecar and, when it went to a location of the known server, registers the medium with it
-    /// (POST video/import).
+    /// sidecar and, when a server is known, registers the medium with it (POST video/import).
     /// Events come on the thread that called Start.
     /// </summary>
     public class ImportExVideoAgent
