@@ -40,7 +40,7 @@ namespace EltaTo.AMS.VideoImportUtility2.Tests
             {
                 Source("The.Show.S01E02.mkv"),
                 Source("The Matrix (1999).mkv"),
-                Source("No Such Film Anywhere (2003).mkv"),
+                Source("The Web of Nothing (2003).mkv"),
             };
 
             // Called as DlgImportFiles.AddFiles does.
@@ -64,20 +64,23 @@ namespace EltaTo.AMS.VideoImportUtility2.Tests
             Assert.Equal("The Matrix", movie.TitleDisplay);
             Assert.Equal(1999, movie.ReleaseDate.Year);
             Assert.True(found[1].IdentificationInfo.HasCoverArt(movie.ArtMD5));
+            // The medium's Title is the sort title, which names the destination file.
+            Assert.Equal("Matrix, The", found[1].IdentificationInfo.MediumBundle.Medium.Title);
 
             VProgram placeholder = Assert.Single(found[2].IdentificationInfo.MediumBundle.Programs);
-            Assert.Equal("No Such Film Anywhere", placeholder.TitleDisplay);
+            Assert.Equal("The Web of Nothing", placeholder.TitleDisplay);
+            Assert.Equal("Web of Nothing, The", found[2].IdentificationInfo.MediumBundle.Medium.Title);
             Assert.Equal(2003, placeholder.ReleaseDate.Year);
             Assert.True(string.IsNullOrEmpty(placeholder.ArtMD5));
         }
 
         [Fact]
-        public async Task AnEpisodeRangeIsOneMedium_AnEpisodeTheShowLacksGetsItsPlaceholderWithTheError()
+        public async Task AnEpisodeRangeIsOneMedium_AnEpisodeTheShowLacksIsSkipped()
         {
             List<SourceInformation> sources = new List<SourceInformation>()
             {
                 Source("The.Show.S01E03-E04.mkv"),
-                Source("The.Show.S01E09.mkv"),
+                Source("The.Show.S01E04-E05.mkv"),
             };
 
             List<ImportInformation> found = await MovieDbFixture.Run<List<ImportInformation>>(done =>
@@ -90,9 +93,10 @@ namespace EltaTo.AMS.VideoImportUtility2.Tests
             Assert.Equal(new[] { 3, 4 }, found[0].IdentificationInfo.MediumBundle.Programs.Select(p => p.Episode));
             Assert.Single(found[0].IdentificationInfo.MediumBundle.Series);
 
-            VProgram missing = Assert.Single(found[1].IdentificationInfo.MediumBundle.Programs);
-            Assert.Equal(9, missing.Episode);
-            Assert.Contains("Error = ", missing.TitleDisplay);
+            // The catalogue has no S01E05: E04 keeps its match.
+            VProgram matched = Assert.Single(found[1].IdentificationInfo.MediumBundle.Programs);
+            Assert.Equal(new[] { 1, 4 }, new[] { matched.Season, matched.Episode });
+            Assert.Equal("Ratings Night", matched.TitleDisplay);
         }
     }
 }

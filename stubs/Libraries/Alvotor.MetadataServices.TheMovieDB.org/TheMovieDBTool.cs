@@ -4,9 +4,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace Alvotor.MetadataServices.TheMovieDB.org
 {
@@ -18,6 +20,8 @@ namespace Alvotor.MetadataServices.TheMovieDB.org
     public class TheMovieDBTool
     {
         private readonly HttpClient _http = new HttpClient();
+        // The service sends null for some numbers ("runtime": null); they read as 0.
+        private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions { Converters = { new NullAsZero<int>(), new NullAsZero<long>() } };
         private readonly string _apiBase;
         private readonly string _apiKey;
 
@@ -45,7 +49,7 @@ namespace Alvotor.MetadataServices.TheMovieDB.org
             JsonElement images = Get<JsonElement>("/configuration").GetProperty("images");
             string imageBase = null;
             if (images.TryGetProperty("secure_base_url", out JsonElement secure) && secure.ValueKind == JsonValueKind.String) imageBase = secure.GetString();
-            if (images.TryGetProperty("base_url", out JsonElement plain) && plain.ValueKind == JsonValueKind.String) imageBase = plain.GetString();
+            if (imageBase == null && images.TryGetProperty("base_url", out JsonElement plain) && plain.ValueKind == JsonValueKind.String) imageBase = plain.GetString();
             List<string> sizes = null;
             if (images.TryGetProperty("poster_sizes", out JsonElement ps) && ps.ValueKind == JsonValueKind.Array)
                 sizes = ps.EnumerateArray().Select(s => s.GetString()).Where(s => !string.IsNullOrEmpty(s)).ToList();
@@ -97,10 +101,17 @@ namespace Alvotor.MetadataServices.TheMovieDB.org
             return Get<TVShow>("/tv/" + tvShowId, "language", language);
         }
 
-        /// <summary>One episode, in the preferred language when one is set.</summary>
+        /// <summary>One episode, in the preferred language when one is set; null when the service has no such episode.</summary>
         public Episode FetchTVEpisode(long tvShowId, int season, int episode)
         {
-            return Get<Episode>("/tv/" + tvShowId + "/season/" + season + "/episode/" + episode, "language", PreferredLanguage);
+            try
+            {
+                return Get<Episode>("/tv/" + tvShowId + "/season/" + season + "/episode/" + episode, "language", PreferredLanguage);
+            }
+            catch (HttpRequestException e) when (e.StatusCode == HttpStatusCode.NotFound)
+            {
+                return null;
+            }
         }
 
         public ContentRatings FetchTVContentRating(long tvShowId, string language)
@@ -125,8 +136,21 @@ namespace Alvotor.MetadataServices.TheMovieDB.org
                 response.EnsureSuccessStatusCode();
                 using (Stream body = response.Content.ReadAsStream())
                 {
-                    return JsonSerializer.Deserialize<T>(body);
+                    return JsonSerializer.Deserialize<T>(body, JsonOptions);
                 }
+            }
+        }
+
+        private class NullAsZero<T> : JsonConverter<T> where T : struct
+        {
+            public override T Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
+            {
+                return reader.TokenType == JsonTokenType.Null ? default(T) : JsonSerializer.Deserialize<T>(ref reader);
+            }
+
+            public override void Write(Utf8JsonWriter writer, T value, JsonSerializerOptions options)
+            {
+                JsonSerializer.Serialize(writer, value);
             }
         }
     }

@@ -12,7 +12,8 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
         private static readonly Regex NxNN = new Regex(@"\b(?<s>\d{1,2})x(?<e>\d{1,3})(?:-(?:\d{1,2}x)?(?<e>\d{1,3}))*\b", RegexOptions.IgnoreCase);
         // A year, bare or in brackets, not part of a longer number.
         private static readonly Regex Year = new Regex(@"[\(\[]?(?<!\d)(?<y>19\d\d|20\d\d)(?!\d)[\)\]]?");
-        // Release tags: everything from the first one on is not part of the title.
+        // Release tags: in a title that no year or episode marker ends, everything from the first
+        // one on is not part of the title, unless that would leave no title.
         private static readonly Regex Tag = new Regex(@"(?<![A-Za-z0-9])(2160p|1080p|1080i|720p|576p|480p|4k|uhd|x ?26[45]|h ?26[45]|hevc|avc|xvid|divx|blu-?ray|bd-?rip|br-?rip|bdremux|remux|dvd-?rip|dvd|web-?dl|web-?rip|web|hdtv|hd-?rip|hdr|10bit|aac|ac3|dts|proper|repack|extended|unrated|internal|limited)(?![A-Za-z0-9])", RegexOptions.IgnoreCase);
 
         /// <summary>
@@ -23,10 +24,10 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
             isTV = false;
             year = season = episodeFirst = episodeLast = 0;
 
-            // Drop any folder part and an extension (2-4 characters, not all digits).
+            // Drop any folder part and an extension (2-5 characters, not all digits).
             string name = fileName ?? "";
             name = name.Substring(name.LastIndexOfAny(new[] { '/', '\\' }) + 1);
-            Match ext = Regex.Match(name, @"\.([A-Za-z0-9]{2,4})$");
+            Match ext = Regex.Match(name, @"\.([A-Za-z0-9]{2,5})$");
             if (ext.Success && !ext.Groups[1].Value.All(char.IsDigit))
             {
                 name = name.Substring(0, ext.Index);
@@ -57,7 +58,7 @@ namespace Alvotor.Utilities.MediaIDServices.DeductionTools
             }
 
             Match tag = Tag.Match(name);
-            if (tag.Success)
+            if (!isTV && y == null && tag.Success && Clean(name.Substring(0, tag.Index)).Length > 0)
             {
                 name = name.Substring(0, tag.Index);
             }

@@ -28,7 +28,7 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.ImportEx
             var cast = movie.credits == null ? new List<Cast>() : movie.credits.cast;
             var crew = movie.credits == null ? new List<Crew>() : movie.credits.crew;
             AddParticipants(program, null, crew, cast);
-            return NewInfo(FirstOf(movie.original_title, movie.title), movie.title, null, new List<VProgram> { program }, poster, SOURCE_THEMOVIEDB);
+            return NewInfo(movie.title, null, new List<VProgram> { program }, poster, SOURCE_THEMOVIEDB);
         }
 
         /// <summary>
@@ -36,12 +36,12 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.ImportEx
         /// </summary>
         public static IdentificationInformation NewIdentificationInformation(TVShow show, Episode episode, Uri poster, ContentRatings ratings)
         {
-            var series = new VSeries(FirstOf(show.original_name, show.name), show.name) { Description = show.overview ?? "" };
+            var series = new VSeries(TitlingTool.StrU_ForSortingPurposes(show.name ?? ""), show.name) { Description = show.overview ?? "" };
             VProgram program = NewProgram(episode == null ? "" : episode.name, episode == null ? null : episode.air_date, episode == null ? null : episode.overview,
                 show.episode_run_time != null && show.episode_run_time.Count > 0 ? show.episode_run_time[0] : 0, show.genres);
             SetEpisode(program, episode, ratings);
             AddParticipants(program, show.created_by == null ? null : show.created_by.Select(c => c.name), episode == null ? null : episode.crew, episode == null ? null : episode.guest_stars);
-            return NewInfo(FirstOf(show.original_name, show.name), show.name, series, new List<VProgram> { program }, poster, SOURCE_THEMOVIEDB);
+            return NewInfo(show.name, series, new List<VProgram> { program }, poster, SOURCE_THEMOVIEDB);
         }
 
         /// <summary>
@@ -72,13 +72,13 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.ImportEx
         /// </summary>
         public static IdentificationInformation NewIdentificationInformation(string title, int season, int episodeFirst, int episodeLast)
         {
-            var series = new VSeries(title, title);
+            var series = new VSeries(TitlingTool.StrU_ForSortingPurposes(title ?? ""), title);
             var programs = new List<VProgram>();
             for (int e = episodeFirst; e <= Math.Max(episodeFirst, episodeLast); e++)
             {
                 programs.Add(new VProgram { Season = season, Episode = e });
             }
-            return NewInfo(title, title, series, programs, null, SOURCE_FILENAME);
+            return NewInfo(title, series, programs, null, SOURCE_FILENAME);
         }
 
         /// <summary>
@@ -88,16 +88,17 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.ImportEx
         {
             VProgram program = NewProgram(title, null, null, 0, null);
             program.ReleaseDate.Year = year;
-            return NewInfo(title, title, null, new List<VProgram> { program }, null, SOURCE_FILENAME);
+            return NewInfo(title, null, new List<VProgram> { program }, null, SOURCE_FILENAME);
         }
 
         #region Helpers
         /// <summary>
-        /// Bundles medium, series and programs; the poster (if it downloads) becomes everyone's art.
+        /// Bundles medium (titled titleDisplay, its sort title the Title), series and programs; the
+        /// poster (if it downloads) becomes everyone's art.
         /// </summary>
-        private static IdentificationInformation NewInfo(string title, string titleDisplay, VSeries series, List<VProgram> programs, Uri poster, string source)
+        private static IdentificationInformation NewInfo(string titleDisplay, VSeries series, List<VProgram> programs, Uri poster, string source)
         {
-            var bundle = new VMediumBundle { Medium = new VMedium(title ?? "", titleDisplay ?? "") };
+            var bundle = new VMediumBundle { Medium = new VMedium(TitlingTool.StrU_ForSortingPurposes(titleDisplay ?? ""), titleDisplay ?? "") };
             bundle.Programs.AddRange(programs);
             if (series != null)
             {
@@ -220,11 +221,6 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.ImportEx
         {
             string[] words = (name ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             return words.Length == 0 ? ";;;" : words[words.Length - 1] + ";;" + string.Join(" ", words.Take(words.Length - 1)) + ";";
-        }
-
-        private static string FirstOf(string a, string b)
-        {
-            return string.IsNullOrWhiteSpace(a) ? b ?? "" : a;
         }
         #endregion
     }
