@@ -209,8 +209,8 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Dialogs
                 // Cleared first so that Refresh can start a new query, even after a failure.
                 _storageAgent = null;
 
-                // A cancelled query, whether from Cancel or from closing the window, closes the
-                // dialog with false.
+                // A cancelled query closes the dialog with false. Closing the window detaches this
+                // handler before it cancels.
                 if (cancelled)
                 {
                     DialogResult = false;
@@ -291,7 +291,10 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Dialogs
             // Stop AMS
             if (_storageAgent != null)
             {
-                // Closing the window while a query runs stops the agent.
+                // Closing the window while a query runs stops the agent. Its handlers are detached
+                // first, so none of them reaches the closed window.
+                _storageAgent.OnComplete -= null;
+                _storageAgent.OnLocationsSelected -= null;
                 _storageAgent.Cancel();
             }
         }
@@ -352,8 +355,8 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Dialogs
         // Buttons
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            // While a query runs, only the agent is cancelled here. Its OnComplete handler then
-            // sets DialogResult to false.
+            // While a query runs, only the agent is cancelled here. IsCancel then closes the
+            // dialog with false.
             if (_storageAgent != null)
             {
                 // If still looking for AMS, stop it

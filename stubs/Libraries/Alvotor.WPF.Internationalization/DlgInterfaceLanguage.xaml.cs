@@ -14,8 +14,8 @@ namespace Alvotor.WPF.Internationalization
     /// Lists the built-in language and the language files of the LanguageManager's folder. Picking
     /// one previews it (OnPreviewSelected first, then it is selected and this dialog shows it); OK
     /// raises OnSelected, Cancel selects the previous language again and, after a preview, raises
-    /// OnSelected with it so that the owner translates itself back. The information is null for
-    /// the built-in language.
+    /// OnSelected with it so that the owner translates itself back. The built-in language is the
+    /// entry whose File is null; after Cancel it is handed on as null.
     /// </summary>
     public partial class DlgInterfaceLanguage : Window, IInternationalizable
     {
@@ -77,7 +77,7 @@ namespace Alvotor.WPF.Internationalization
         {
             LanguageSelectedDelegate handler;
             lock (_eventLocker) handler = preview ? _onPreviewSelected : _onSelected;
-            if (handler != null) handler(information == null || information.File == null ? null : information);
+            if (handler != null) handler(information);
         }
 
         #endregion
@@ -110,7 +110,7 @@ namespace Alvotor.WPF.Internationalization
                     manager.Select(null);
                 }
             }
-            Notify(false, manager.Selected);
+            Notify(false, ok && manager.Selected == null ? (LanguageFileInformation)lstLanguages.Items[0] : manager.Selected);
             return ok;
         }
 

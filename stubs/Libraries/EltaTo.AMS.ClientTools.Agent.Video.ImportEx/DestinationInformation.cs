@@ -10,6 +10,10 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.ImportEx
     public class DestinationInformation
     {
         private static readonly char[] InvalidChars = System.IO.Path.GetInvalidFileNameChars().Union("\"<>|:*?\\/").ToArray();
+        // What the last BuildFilenames(nameBase, kind, source) was given; null for index only.
+        private string _nameBase;
+        private MediumKind _kind;
+        private FileInfo _source;
 
         public DestinationInformation(StorageLocation location, string path)
         {
@@ -55,6 +59,9 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.ImportEx
         /// </summary>
         public void BuildFilenames(string nameBase, MediumKind kind, FileInfo source)
         {
+            _nameBase = nameBase ?? "";
+            _kind = kind;
+            _source = source;
             string name = new string((nameBase ?? "").Select(c => InvalidChars.Contains(c) || char.IsControl(c) ? '_' : c).ToArray()).Trim().TrimEnd('.').Trim();
             if (name.Length == 0)
             {
@@ -80,6 +87,18 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.ImportEx
                 File = new FileInfo(full + ext);
                 Folder = null;
                 MetadataFile = File.ReplaceExtension(FileExtensions.CYBEVAN_MEDIA_VIDEO);
+            }
+        }
+
+        /// <summary>
+        /// Builds the names again, so a name that an earlier item of the same job has taken since
+        /// moves on to the next free one.
+        /// </summary>
+        internal void RebuildFilenames()
+        {
+            if (_nameBase != null)
+            {
+                BuildFilenames(_nameBase, _kind, _source);
             }
         }
 

@@ -117,6 +117,7 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.ImportEx
         {
             SourceInformation source = info.SourceInfo;
             DestinationInformation destination = info.DestinationInfo;
+            destination.RebuildFilenames();
             // What to copy: the file, or every file of the disc's folders. Index-only (the
             // destination is the source itself) copies nothing.
             List<KeyValuePair<FileInfo, FileInfo>> files = new List<KeyValuePair<FileInfo, FileInfo>>();

@@ -11,15 +11,15 @@ namespace EltaTo.AMS.ClientTools
 {
     /// <summary>
     /// Cover art files under one folder: {folder}/{ip}_{port}/{md5}_{kind}_{height}x{width}.jpg. A
-    /// miss starts one background download per key and raises OnCoverArtAvailable (on a
-    /// thread-pool thread) when the file is there.
+    /// miss starts one background download per key (a failed one is tried again on the next miss)
+    /// and raises OnCoverArtAvailable (on a thread-pool thread) when the file is there.
     /// </summary>
     public class CoverArtCache
     {
         public delegate void CoverArtAvailableDelegate(object sender, string md5, MediaKind kind, int height, int width, FileInfo location);
 
         private readonly DirectoryInfo _location;
-        private readonly HashSet<string> _requested = new HashSet<string>();
+        private readonly Dictionary<string, Task<FileInfo>> _downloads = new Dictionary<string, Task<FileInfo>>();
         private readonly object _eventLocker = new object();
         private CoverArtAvailableDelegate _onCoverArtAvailable;
 
@@ -36,7 +36,8 @@ namespace EltaTo.AMS.ClientTools
         }
 
         /// <summary>
-        /// The cached file, or null; on a miss (with fetchIfMissing) the download starts.
+        /// The cached file, or null. A miss starts the download; with fetchIfMissing the call waits
+        /// for it and returns the file (null when it failed), without it returns null at once.
         /// </summary>
         public FileInfo GetFileInfo(AMSServerAddress server, string md5, MediaKind kind, int height, int width, bool fetchIfMissing = true)
         {
@@ -49,21 +50,19 @@ namespace EltaTo.AMS.ClientTools
             {
                 return file;
             }
-            if (fetchIfMissing)
+            Task<FileInfo> download;
+            lock (_downloads)
             {
-                lock (_requested)
+                if (!_downloads.TryGetValue(file.FullName, out download))
                 {
-                    if (!_requested.Add(file.FullName))
-                    {
-                        return null;
-                    }
+                    download = Task.Run(() => Download(server, md5, kind, height, width, file));
+                    _downloads.Add(file.FullName, download);
                 }
-                Task.Run(() => Download(server, md5, kind, height, width, file));
             }
-            return null;
+            return fetchIfMissing ? download.GetAwaiter().GetResult() : null;
         }
 
-        private void Download(AMSServerAddress server, string md5, MediaKind kind, int height, int width, FileInfo file)
+        private FileInfo Download(AMSServerAddress server, string md5, MediaKind kind, int height, int width, FileInfo file)
         {
             try
             {
@@ -77,12 +76,17 @@ namespace EltaTo.AMS.ClientTools
             }
             catch (Exception)
             {
-                // Unknown art or no server: the key stays a miss (it is not asked for again).
-                return;
+                // Unknown art or no server: the key stays a miss until it is asked for again.
+                return null;
+            }
+            finally
+            {
+                lock (_downloads) _downloads.Remove(file.FullName);
             }
             CoverArtAvailableDelegate handler;
             lock (_eventLocker) handler = _onCoverArtAvailable;
             if (handler != null) handler(this, md5, kind, height, width, file);
+            return file;
         }
     }
 }
