@@ -26,6 +26,7 @@ namespace EltaTo.AMS.VideoImportUtility2
             set
             {
                 _coverArtCacheLocation = value;
+                NotifyOnPropertyChanged("CoverArtCacheLocation");
             }
         }
         private string _coverArtCacheLocation;

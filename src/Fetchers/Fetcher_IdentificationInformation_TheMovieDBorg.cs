@@ -11,8 +11,8 @@ namespace EltaTo.AMS.VideoImportUtility2.Fetchers
 {
     /// <summary>
     /// Runs one TheMovieDB lookup at a time on a BackgroundWorker and reports through OnProgress
-    /// and OnComplete. Fetch exceptions are swallowed in DoWork, so a failed lookup arrives as a
-    /// null result with no error.
+    /// and OnComplete. A fetch exception ends DoWork, so a failed lookup arrives as a null result
+    /// with that error.
     /// </summary>
     public class Fetcher_IdentificationInformation_TheMovieDBorg
     {
@@ -326,7 +326,7 @@ namespace EltaTo.AMS.VideoImportUtility2.Fetchers
                             result = MetadataMigrationTool.NewIdentificationInformation(mv, poster);
                         }
                     }
-                    catch (Exception) { }                    
+                    catch (Exception) { throw; }                    
                 }
 
                 // A TV show request...
@@ -346,7 +346,7 @@ namespace EltaTo.AMS.VideoImportUtility2.Fetchers
 
                             // Episodes always has at least one entry, so index 0 is valid. The
                             // first episode and the show's content rating form the result shell.
-                            // If the first episode is null, the result stays null.
+                            // A first episode the service lacks ends the request with an error.
                             Episode ep_start = rpt.Tool.FetchTVEpisode(ts.id, rpt.Season, rpt.Episodes[0]);
                             if (ep_start != null)
                             {
@@ -372,12 +372,14 @@ namespace EltaTo.AMS.VideoImportUtility2.Fetchers
                                         result = MetadataMigrationTool.AddIdentificationInformation(result, ep, cr);
                                 }
                             }
+                            else
+                                throw new KeyNotFoundException("Season " + rpt.Season + " has no episode " + rpt.Episodes[0] + ".");
                         }
                     }
-                    catch (Exception) { }
+                    catch (Exception) { throw; }
                 }
 
-                // Reached even after a swallowed exception, so timing is always recorded.
+                // Reached only when no fetch threw; a failed run reports no timing.
                 e.Result = new RequestResult(start, DateTime.Now, result);
 
                 this.Log("Import thread complete. (" + ((RequestResult)e.Result).Delta.TotalSeconds.ToString() + " sec)");

@@ -182,6 +182,9 @@ namespace EltaTo.AMS.VideoImportUtility2.Fetchers
                                 Alvotor.MetadataServices.Generic.SearchResult sr = new Alvotor.MetadataServices.Generic.SearchResult(searchResults.results[0]);
                                 org.JSON.TVShow show = parameters.Tool.FetchTVShow(sr.Id);
                                 org.JSON.Episode episode_first = parameters.Tool.FetchTVEpisode(sr.Id, current.SourceInfo.DeducedTVSeason, current.SourceInfo.DeducedTVEpisode_First);
+                                // A first episode the show lacks gives the placeholder below.
+                                if (episode_first == null)
+                                    throw new KeyNotFoundException("Season " + current.SourceInfo.DeducedTVSeason + " has no episode " + current.SourceInfo.DeducedTVEpisode_First + ".");
                                 org.JSON.ContentRatings contentratings = parameters.Tool.FetchTVContentRating(sr.Id, parameters.Tool.PreferredLanguage);
                                 string coverUrl = parameters.Tool.PosterUrl(100, show.poster_path);
                                 // A poster path that does not form a valid URI leaves the cover
@@ -302,7 +305,7 @@ namespace EltaTo.AMS.VideoImportUtility2.Fetchers
             }
             else
             {
-                NotifyOnProgress(10000);
+                NotifyOnProgress(100);
                 NotifyOnComplete(results, time, false, e.Error);
             }
         }

@@ -131,8 +131,8 @@ namespace EltaTo.AMS.VideoImportUtility2.Fetchers
         }
 
         /// <summary>
-        /// Runs on the worker thread. Any exception during paging is swallowed, so the run ends
-        /// without an error and keeps the entries gathered so far.
+        /// Runs on the worker thread. Any exception during paging ends the run with that error, and
+        /// the entries gathered so far are not reported.
         /// </summary>
         private void _worker_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -169,6 +169,7 @@ namespace EltaTo.AMS.VideoImportUtility2.Fetchers
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {

@@ -226,6 +226,8 @@ namespace EltaTo.AMS.VideoImportUtility2.Fetchers
       }
       catch (Exception)
       {
+        // A failed page ends the search, and the error reaches the completion handler as e.Error.
+        throw;
       }
 
       e.Result = new RequestResult(start, DateTime.Now, results);

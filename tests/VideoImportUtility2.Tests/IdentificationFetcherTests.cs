@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using EltaTo.AMS.ClientTools.Agent.Video.Import;
 using EltaTo.AMS.VideoImportUtility2.Fetchers;
@@ -59,11 +61,11 @@ namespace EltaTo.AMS.VideoImportUtility2.Tests
         }
 
         [Fact]
-        public async Task AnUnknownIdCompletesWithNoResult()
+        public async Task AnIdOrFirstEpisodeTheServiceDoesNotKnowCompletesWithAnError()
         {
-            IdentificationInformation info = await Identify(f => f.Start(_db.Tool, 987654321));
-
-            Assert.Null(info);
+            await Assert.ThrowsAsync<HttpRequestException>(() => Identify(f => f.Start(_db.Tool, 987654321)));
+            await Assert.ThrowsAsync<HttpRequestException>(() => Identify(f => f.Start(_db.Tool, 987654321, 1, 1, 1)));
+            await Assert.ThrowsAsync<KeyNotFoundException>(() => Identify(f => f.Start(_db.Tool, ShowId, 1, 9, 9)));
         }
     }
 }

@@ -43,15 +43,18 @@ namespace EltaTo.AMS.VideoImportUtility2.Tests
                 Source("The Web of Nothing (2003).mkv"),
             };
 
-            // Called as DlgImportFiles.AddFiles does.
+            // Called as DlgImportFiles.AddFiles does, which shows the progress as a percentage.
+            double progress = -1;
             List<ImportInformation> found = await MovieDbFixture.Run<List<ImportInformation>>(done =>
             {
                 Fetcher_ImportInformation_TheMovieDBorg fetcher = new Fetcher_ImportInformation_TheMovieDBorg();
+                fetcher.OnProgress += (sender, p) => progress = p;
                 fetcher.OnComplete += (sender, results, time, cancelled, error) => MovieDbFixture.Complete(done, results, cancelled, error);
                 fetcher.Start(_db.Tool, sources);
             });
 
             Assert.Equal(sources, found.Select(i => i.SourceInfo));
+            Assert.Equal(100, progress);
 
             VMediumBundle show = found[0].IdentificationInfo.MediumBundle;
             VProgram episode = Assert.Single(show.Programs);
@@ -81,6 +84,7 @@ namespace EltaTo.AMS.VideoImportUtility2.Tests
             {
                 Source("The.Show.S01E03-E04.mkv"),
                 Source("The.Show.S01E04-E05.mkv"),
+                Source("The.Show.S01E09.mkv"),
             };
 
             List<ImportInformation> found = await MovieDbFixture.Run<List<ImportInformation>>(done =>
@@ -97,6 +101,10 @@ namespace EltaTo.AMS.VideoImportUtility2.Tests
             VProgram matched = Assert.Single(found[1].IdentificationInfo.MediumBundle.Programs);
             Assert.Equal(new[] { 1, 4 }, new[] { matched.Season, matched.Episode });
             Assert.Equal("Ratings Night", matched.TitleDisplay);
+
+            // Nor has it S01E09: that file keeps its own numbers, as the placeholder.
+            VProgram placeholder = Assert.Single(found[2].IdentificationInfo.MediumBundle.Programs);
+            Assert.Equal(new[] { 1, 9 }, new[] { placeholder.Season, placeholder.Episode });
         }
     }
 }

@@ -22,10 +22,7 @@ namespace EltaTo.AMS.VideoImportUtility2.Tests
 
         public MovieDbFixture()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = FreePort();
             _server = new MovieDbServer(port);
             _server.Start();
 
@@ -39,6 +36,33 @@ namespace EltaTo.AMS.VideoImportUtility2.Tests
         public void Dispose()
         {
             _server.Dispose();
+        }
+
+        private static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// A tool whose service address is a loopback port with nothing listening, as when the
+        /// service is down.
+        /// </summary>
+        public static TheMovieDBTool OfflineTool()
+        {
+            string before = Environment.GetEnvironmentVariable("THEMOVIEDB_API_URL");
+            Environment.SetEnvironmentVariable("THEMOVIEDB_API_URL", "http://127.0.0.1:" + FreePort() + "/3");
+            try
+            {
+                return new TheMovieDBTool();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("THEMOVIEDB_API_URL", before);
+            }
         }
 
         /// <summary>

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Alvotor.MetadataServices.Generic;
+using Alvotor.MetadataServices.TheMovieDB.org;
 using EltaTo.AMS.VideoImportUtility2.Fetchers;
 using Xunit;
 
@@ -20,13 +22,23 @@ namespace EltaTo.AMS.VideoImportUtility2.Tests
 
         // Called as DlgSearchMetadata does: the query, the year (0 for any) and whether to fetch
         // every page.
-        private Task<List<SearchMovies_Entry>> SearchMovies(string query, int year, bool all)
+        private Task<List<SearchMovies_Entry>> SearchMovies(string query, int year, bool all, TheMovieDBTool tool = null)
         {
             return MovieDbFixture.Run<List<SearchMovies_Entry>>(done =>
             {
                 Fetcher_SearchMovies_TheMovieDBorg fetcher = new Fetcher_SearchMovies_TheMovieDBorg();
                 fetcher.OnComplete += (sender, results, time, cancelled, error) => MovieDbFixture.Complete(done, results, cancelled, error);
-                fetcher.Start(_db.Tool, query, year, all);
+                fetcher.Start(tool ?? _db.Tool, query, year, all);
+            });
+        }
+
+        private Task<List<SearchTVShows_Entry>> SearchTVShows(string query, TheMovieDBTool tool = null)
+        {
+            return MovieDbFixture.Run<List<SearchTVShows_Entry>>(done =>
+            {
+                Fetcher_SearchTVShows_TheMovieDBorg fetcher = new Fetcher_SearchTVShows_TheMovieDBorg();
+                fetcher.OnComplete += (sender, results, time, cancelled, error) => MovieDbFixture.Complete(done, results, cancelled, error);
+                fetcher.Start(tool ?? _db.Tool, query, 0, false);
             });
         }
 
@@ -62,15 +74,19 @@ namespace EltaTo.AMS.VideoImportUtility2.Tests
         [Fact]
         public async Task SearchTVShows_FindsTheShow()
         {
-            List<SearchTVShows_Entry> found = await MovieDbFixture.Run<List<SearchTVShows_Entry>>(done =>
-            {
-                Fetcher_SearchTVShows_TheMovieDBorg fetcher = new Fetcher_SearchTVShows_TheMovieDBorg();
-                fetcher.OnComplete += (sender, results, time, cancelled, error) => MovieDbFixture.Complete(done, results, cancelled, error);
-                fetcher.Start(_db.Tool, "the show", 0, false);
-            });
+            List<SearchTVShows_Entry> found = await SearchTVShows("the show");
 
             SearchTVShows_Entry show = Assert.Single(found);
             Assert.Equal("The Show", show.Name);
+        }
+    
+        [Fact]
+        public async Task ASearchTheServiceCannotAnswerCompletesWithAnError()
+        {
+            TheMovieDBTool offline = MovieDbFixture.OfflineTool();
+
+            await Assert.ThrowsAsync<HttpRequestException>(() => SearchMovies("star", 0, true, offline));
+            await Assert.ThrowsAsync<HttpRequestException>(() => SearchTVShows("the show", offline));
         }
     }
 }
