@@ -217,10 +217,12 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Dialogs
                     return;
                 }
 
+                // After a failed query a user folder can still be chosen.
                 if (error != null)
                 {
                     ShowError(error);
-                    return;
+                    optUser.IsEnabled = true;
+                    btnUser.IsEnabled = true;
                 }
 
                 txtbInfo.Text = L("Please select where to store the media.");
@@ -404,9 +406,10 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Dialogs
                     location.Guid = Guid.Empty;
                 }
             }
-            catch
+            catch (Exception err)
             {
-                // Oops
+                ShowError(err);
+                return;
             }
 
             // Any exception from authentication or the test is shown to the user and keeps the
@@ -490,8 +493,8 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Dialogs
 
         void TestLocation(string locationPath)
         {
-            // Throws for an empty path. Failures to create the folder, write, read or delete are
-            // all ignored below, so only path errors reach the caller.
+            // Throws for an empty path, or when the test file cannot be written or read back.
+            // Failures to create the folder or delete the file are ignored below.
             if (String.IsNullOrEmpty(locationPath))
                 throw new ArgumentNullException("locationPath");
 
@@ -542,7 +545,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Dialogs
                 }
                 catch (Exception)
                 {
-                    // Ignore errors
+                    throw;
                 }
 
                 try
@@ -554,6 +557,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Dialogs
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
             finally

@@ -546,19 +546,19 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.ValueConverters
                     if (v.TitleDisplay.IsNullOrReallyEmpty() || v.TitleSort.IsNullOrReallyEmpty())
                         dlevel = 2;
 
-                    if (v.VideoAspectRatio == Media.Generic.AspectRatio.None) dlevel = 1;
+                    if (v.VideoAspectRatio == Media.Generic.AspectRatio.None) dlevel = Math.Max(dlevel, 1);
                     if (v.RunningTime <= 0) dlevel = 2;
 
-                    if (!v.ReleaseDate.IsValid()) dlevel = 1;
+                    if (!v.ReleaseDate.IsValid()) dlevel = Math.Max(dlevel, 1);
 
-                    if (v.Genres.Count <= 0) dlevel = 1;
+                    if (v.Genres.Count <= 0) dlevel = Math.Max(dlevel, 1);
 
                     hasActor = false;
                     foreach (Media.Generic.ParticipantInSomething pis in v.Participants)
                     {
                         if (pis.Kind == Media.Generic.ParticipantKind.Actor) hasActor = true;
                     }
-                    if (!hasActor) dlevel = 1;
+                    if (!hasActor) dlevel = Math.Max(dlevel, 1);
 
                     if (v.PlotSummary.IsNullOrReallyEmpty()) dlevel = 2;
 
@@ -784,14 +784,14 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.ValueConverters
 				case FieldName.FileLocation:
 					if ((v.SourceInfo != null) && (v.SourceInfo.File != null))
 					{
-						ss = v.SourceInfo.File.Name;
+						ss = v.SourceInfo.File.DirectoryName;
 					}
 					break;
 
 				case FieldName.FileName:
 					if ((v.SourceInfo != null) && (v.SourceInfo.File != null))
 					{
-						ss = v.SourceInfo.File.DirectoryName;
+						ss = v.SourceInfo.File.Name;
 					}
 					break;
 

@@ -1417,11 +1417,12 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
                         return;
                     }
 
-                    // Programs are removed from both the bundle and the displayed list, so what is
-                    // saved matches what is shown.
+                    // Programs are removed from the bundle, the medium's program list and the
+                    // displayed list, so what is saved matches what is shown.
                     foreach (VProgram program in items)
                     {
                         info.MediumBundle.Programs.Remove(program);
+                        info.MediumBundle.Medium.Programs.Remove(program.Guid);
                         list.Remove(program);
                     }
                 };

@@ -473,6 +473,16 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
                         {
                             _fetcher = null;
 
+                            // A search is cancelled only when the dialog closes. A failed one is
+                            // shown and goes back to the parameters.
+                            if (cancelled) return;
+                            if (error != null)
+                            {
+                                MessageBox.Show(error.Message, L("Metadata Error"), MessageBoxButton.OK, MessageBoxImage.Error);
+                                GotoStep(Step.Parameters);
+                                return;
+                            }
+
                             foreach (SearchMovies_Entry r in results)
                                 Movies.Add(r);
 
@@ -499,6 +509,14 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
                         {
                             _fetcher = null;
 
+                            if (cancelled) return;
+                            if (error != null)
+                            {
+                                MessageBox.Show(error.Message, L("Metadata Error"), MessageBoxButton.OK, MessageBoxImage.Error);
+                                GotoStep(Step.Parameters);
+                                return;
+                            }
+
                             foreach (SearchTVShows_Entry r in results)
                                 TVShows.Add(r);
 
@@ -516,7 +534,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
 
             // Saved after Start, so the comparison above used the previous search. The flag is
             // true when the same title is searched again, ignoring case.
-            _lastSearchedFor = txtTitle.Text;
+            _lastSearchedFor = Title;
         }
 
         private void lvMovie_Items_MouseDoubleClick(object sender, MouseButtonEventArgs e)

@@ -378,6 +378,8 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
             // Only one scan runs at a time. _scanner is cleared again in the completion handler.
             if (this._scanner != null)
                 return;
+            // A rescan still waiting on its timer is dropped; this scan replaces it.
+            this.CancelScan();
 
             this.SelectedDrive = null;
             this.lstDrives.Items.Clear();
@@ -405,6 +407,8 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
             catch
             {
             }
+            // A scan cancelled by closing the window completes as cancelled.
+            e.Cancel = (sender as BackgroundWorker).CancellationPending;
             e.Result = result;
         }
 
@@ -663,6 +667,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
             catch (Exception exc)
             {
                 Console.WriteLine("Something went wrong in selecting the drive: " + exc.Message);
+                MessageBox.Show(exc.Message, L("Optical Drive Error"), MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         #endregion
@@ -804,6 +809,16 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
                     ((Fetcher_SearchMovies_TheMovieDBorg)this._fetcher).OnComplete += (sender2, results, time, cancelled, error) =>
                         {
                             this._fetcher = null;
+                            // A search is cancelled only when the dialog closes. A failed one is
+                            // shown and goes back to the parameters.
+                            if (cancelled)
+                                return;
+                            if (error != null)
+                            {
+                                MessageBox.Show(error.Message, L("Metadata Error"), MessageBoxButton.OK, MessageBoxImage.Error);
+                                GotoStep(Step.Parameters);
+                                return;
+                            }
                             foreach (SearchMovies_Entry sme in results)
                             {
                                 this.Movies.Add(sme);
@@ -824,6 +839,14 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
                     ((Fetcher_SearchTVShows_TheMovieDBorg)this._fetcher).OnComplete += (sender2, results, time, cancelled, error) =>
                         {
                             this._fetcher = null;
+                            if (cancelled)
+                                return;
+                            if (error != null)
+                            {
+                                MessageBox.Show(error.Message, L("Metadata Error"), MessageBoxButton.OK, MessageBoxImage.Error);
+                                GotoStep(Step.Parameters);
+                                return;
+                            }
                             foreach (SearchTVShows_Entry se in results)
                             {
                                 this.TVShows.Add(se);
@@ -837,7 +860,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
                     ((Fetcher_SearchTVShows_TheMovieDBorg)this._fetcher).Start(this.Tool, SuggestedTitle, 0, SuggestedTitle.Equals(this._lastSearchedFor, StringComparison.OrdinalIgnoreCase));
                     break;
             }
-            this._lastSearchedFor = this.txtTitle.Text;
+            this._lastSearchedFor = this.SuggestedTitle;
         }
         #endregion
 
