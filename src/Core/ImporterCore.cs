@@ -1085,7 +1085,7 @@ namespace EltaTo.AMS.VideoImportUtility2.Core
                             NotifyOnLocalCollectionChange(false, false, false, true);
                         }
                     };
-                    this._agentVSeries.Start(0, -1, (string)null, (string)null, (Participation[])null, (string[])null, Guid.Empty, Guid.Empty, Guid.Empty, default(AudienceRating), true, (string)null, true, 0); // Get them all!
+                    this._agentVSeries.Start(0, -1, null, null, null, null, Guid.Empty, Guid.Empty, Guid.Empty, default(AudienceRating), true, null, true, 0); // Get them all!
                 }
                 catch
                 {

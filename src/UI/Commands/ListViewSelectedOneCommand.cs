@@ -37,7 +37,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Commands
                 add
                 {
                     lock (_eventLocker)
-                        this._canExecuteChanged = (EventHandler)Delegate.Combine(this._canExecuteChanged, value);
+                        this._canExecuteChanged += value;
                 }
                 remove
                 {
@@ -47,7 +47,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Commands
                         if (value == null)
                             _canExecuteChanged = null;
                         else
-                            this._canExecuteChanged = (EventHandler)Delegate.Remove(this._canExecuteChanged, value);
+                            this._canExecuteChanged -= value;
                     }
                 }
             }

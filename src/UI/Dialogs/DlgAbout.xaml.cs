@@ -30,7 +30,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Dialogs
         {
             // Starts with the keys found in the window's markup. The keys added below are the
             // texts built in code.
-            List<string> list = Alvotor.WPF.Internationalization.InternationalizationTool.WhatToTranslateInThisWindow(this as Window);
+            List<string> list = Alvotor.WPF.Internationalization.InternationalizationTool.WhatToTranslateInThisWindow(this);
             // Automatic
             list.Add("Visit Fusion Web Site");
             list.Add("Version");
@@ -77,7 +77,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Dialogs
         #region Eventhandlers
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            Alvotor.WPF.Internationalization.InternationalizationTool.TranslateWindow(this as Window, LanguageManager.GetInstance());
+            Alvotor.WPF.Internationalization.InternationalizationTool.TranslateWindow(this, LanguageManager.GetInstance());
             // Everything below runs only when translation is on. Otherwise the labels keep their
             // XAML text and all three lists stay empty.
             if (!LanguageManager.GetInstance().PerformTranslation) return;
@@ -164,7 +164,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Dialogs
             lvPlatform.Items.Add(lvItem);
             // System directory
             lvItem = new ListViewItem();
-            lvItem.Content = new string[] { L("System Directory"), Environment.SystemDirectory.ToString() };
+            lvItem.Content = new string[] { L("System Directory"), Environment.SystemDirectory };
             lvPlatform.Items.Add(lvItem);
             // System page size
             lvItem = new ListViewItem();

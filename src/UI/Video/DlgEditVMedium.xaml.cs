@@ -558,7 +558,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
                     int season = -1;
                     // The dialog is seeded from the first selected item only, and its value is
                     // applied to the whole selection.
-                    int _season = Convert.ToInt32(items[0].Season);
+                    int _season = items[0].Season;
 
                     DlgEditSeason dlgEditSeason = new DlgEditSeason();
                     dlgEditSeason.Owner = window;
@@ -621,7 +621,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
 
                     int episode = -1;
                     bool increment = false;
-                    int _episode = Convert.ToInt32(items[0].Episode);
+                    int _episode = items[0].Episode;
 
                     DlgEditEpisode dlgEditEpisode = new DlgEditEpisode();
                     dlgEditEpisode.Owner = window;

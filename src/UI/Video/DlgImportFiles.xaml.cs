@@ -713,11 +713,11 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
                                     item.IdentificationInfo.ClearCoverArt();
                                     item.IdentificationInfo.AddCoverArt(md5, coverArt);
 
-                                    (item.IdentificationInfo.MediumBundle.Medium as MediaItemWithArt).ArtMD5 = md5;
-                                    foreach (VProgram program in item.IdentificationInfo.MediumBundle.Programs) (program as MediaItemWithArt).ArtMD5 = md5;
+                                    item.IdentificationInfo.MediumBundle.Medium.ArtMD5 = md5;
+                                    foreach (VProgram program in item.IdentificationInfo.MediumBundle.Programs) program.ArtMD5 = md5;
 
                                     if (overrideSeriesArt == MessageBoxResult.Yes)
-                                    { foreach (VSeries series in item.IdentificationInfo.MediumBundle.Series) (series as MediaItemWithArt).ArtMD5 = md5; }
+                                    { foreach (VSeries series in item.IdentificationInfo.MediumBundle.Series) series.ArtMD5 = md5; }
                                 }
 
                                 if (list is ObservableCollectionEx<ImportInformation>) (list as ObservableCollectionEx<ImportInformation>).TriggerReset();
@@ -749,7 +749,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
                     int oldSeason = -1;
                     // Get UI bindings of the first item selected
                     if ((items[0].IdentificationInfo != null) && (items[0].IdentificationInfo.MediumBundle != null) && (items[0].IdentificationInfo.MediumBundle.Programs.Count > 0) && (items[0].IdentificationInfo.MediumBundle.Programs[0].Genres != null))
-                    { oldSeason = Convert.ToInt32(items[0].IdentificationInfo.MediumBundle.Programs[0].Season); }
+                    { oldSeason = items[0].IdentificationInfo.MediumBundle.Programs[0].Season; }
 
                     DlgEditSeason dlg = new DlgEditSeason();
                     dlg.Owner = window;
@@ -795,7 +795,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
                     int oldEpisode = -1;
                     // Get UI bindings of the first item selected
                     if ((items[0].IdentificationInfo != null) && (items[0].IdentificationInfo.MediumBundle != null) && (items[0].IdentificationInfo.MediumBundle.Programs.Count > 0) && (items[0].IdentificationInfo.MediumBundle.Programs[0].Genres != null))
-                    { oldEpisode = Convert.ToInt32(items[0].IdentificationInfo.MediumBundle.Programs[0].Episode); }
+                    { oldEpisode = items[0].IdentificationInfo.MediumBundle.Programs[0].Episode; }
 
                     DlgEditEpisode dlg = new DlgEditEpisode();
                     dlg.Owner = window;
