@@ -46,8 +46,6 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Dialogs
 
 		private void ListView_ConfigureGridView()
 		{
-			GridView view = (GridView)this.lvItems.View;
-
 			GridViewColumn column1 = ListViewTool.GetColumn(this.lvItems, this.L("Kind"));
 			if (column1 != null)
 			{

@@ -263,8 +263,6 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.ValueConverters
 			string ss = "";
 			BitmapFrame bmp;
 
-		    String tmp;
-
 			switch (Field)
 			{
 				case FieldName.Art:
@@ -303,13 +301,11 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.ValueConverters
 					break;
 
                 case FieldName.Season:
-                    tmp = v.Season.ToString();
-                    ss = tmp;
+                    ss = v.Season.ToString();
                     break;
 
                 case FieldName.Episode:
-                    tmp = v.Episode.ToString();
-                    ss = tmp;
+                    ss = v.Episode.ToString();
                     break;
 
                 case FieldName.Season_L2Episode_Labeled:
@@ -345,8 +341,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.ValueConverters
 					break;
 
                 case FieldName.RunningTime:
-                    int oi = v.RunningTime;
-                    ss = oi.ToString();
+                    ss = v.RunningTime.ToString();
                     break;
 
 				case FieldName.AspectRatio_L2RunningTime_L3AudienceRating_L3ReleaseDate_Labeled:

@@ -226,8 +226,6 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
             // renamed here too, or that column is silently left unbound. A Binding with no Path
             // hands the whole VProgram to the converter, and the converter also gets Info so it
             // can resolve art and series by MD5 or Guid.
-            GridView gv = (GridView)lvItems.View;
-
             GridViewColumn gvc = null;
             Binding binding = null;
 
