@@ -490,11 +490,11 @@ namespace EltaTo.AMS.VideoImportUtility2
                         return;
                     }
 
-                    var duration = string.Format(L("Import completed in {0}."), time.ToPrettyString());
+                    var message = string.Format(L("Import completed in {0}."), time.ToPrettyString());
                     // Runs shorter than a minute get the generic message without a duration.
                     if (time.TotalMinutes < 1)
-                        duration = L("Import completed.");
-                    MessageBox.Show(duration, L("Import Successful")
+                        message = L("Import completed.");
+                    MessageBox.Show(message, L("Import Successful")
                         , MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 }
                 finally

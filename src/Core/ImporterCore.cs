@@ -233,10 +233,10 @@ namespace EltaTo.AMS.VideoImportUtility2.Core
                     // During construction this reads the default Configuration, because the
                     // configuration file is loaded later, when the user location is set. A blank
                     // value keeps the CoverArtCache folder under the common location.
-                    String CoverArtCacheLocation = this.Config.CoverArtCacheLocation;
-                    if (!string.IsNullOrWhiteSpace(CoverArtCacheLocation))
+                    String configuredLocation = this.Config.CoverArtCacheLocation;
+                    if (!string.IsNullOrWhiteSpace(configuredLocation))
                     {
-                        coverArtCacheLocation = new DirectoryInfo(CoverArtCacheLocation);
+                        coverArtCacheLocation = new DirectoryInfo(configuredLocation);
                     }
 
                     if (!coverArtCacheLocation.ReallyExists())

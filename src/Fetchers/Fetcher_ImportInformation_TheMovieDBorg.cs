@@ -154,7 +154,7 @@ namespace EltaTo.AMS.VideoImportUtility2.Fetchers
             double progress = 0;
             // Progress after each source is done * 100 / count. For example, 3 of 4 gives 75. An
             // empty list never enters the loop, so the zero count is never divided by.
-            double delta = parameters.Sources.Count;
+            double count = parameters.Sources.Count;
 
             try
             {
@@ -265,7 +265,7 @@ namespace EltaTo.AMS.VideoImportUtility2.Fetchers
                     progress++;
                     // Raised on the worker thread, so handlers that touch the UI must marshal to
                     // it themselves.
-                    this.NotifyOnProgress((progress * 100) / delta);
+                    this.NotifyOnProgress((progress * 100) / count);
                 }
             }
             finally

@@ -46,16 +46,16 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Dialogs
 
 		private void ListView_ConfigureGridView()
 		{
-			GridViewColumn column1 = ListViewTool.GetColumn(this.lvItems, this.L("Kind"));
-			if (column1 != null)
+			GridViewColumn kindColumn = ListViewTool.GetColumn(this.lvItems, this.L("Kind"));
+			if (kindColumn != null)
 			{
-				column1.DisplayMemberBinding = new Binding("Kind") { Converter = new UI.ValueConverters.ParticipantKindToStringConverter() };
+				kindColumn.DisplayMemberBinding = new Binding("Kind") { Converter = new UI.ValueConverters.ParticipantKindToStringConverter() };
 			}
 
-			GridViewColumn column2 = ListViewTool.GetColumn(this.lvItems, this.L("Participant"));
-			if (column2 != null)
+			GridViewColumn participantColumn = ListViewTool.GetColumn(this.lvItems, this.L("Participant"));
+			if (participantColumn != null)
 			{
-				column2.DisplayMemberBinding = new Binding("Part.Display");
+				participantColumn.DisplayMemberBinding = new Binding("Part.Display");
 			}
 		}
 

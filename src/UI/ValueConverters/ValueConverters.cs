@@ -363,9 +363,9 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.ValueConverters
 
 				case FieldName.GenreList:
 					var s_G = new List<string>();
-					foreach (Media.Generic.GenreInSomething cis in v.Genres)
+					foreach (Media.Generic.GenreInSomething gis in v.Genres)
 					{
-						s_G.Add(cis.Name);
+						s_G.Add(gis.Name);
 					}
 					ss = s_G.ToString_SeparatedBy(Separator, LineLimit, true);
 					break;

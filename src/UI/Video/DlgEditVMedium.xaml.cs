@@ -556,12 +556,12 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
                     int season = -1;
                     // The dialog is seeded from the first selected item only, and its value is
                     // applied to the whole selection.
-                    int _season = items[0].Season;
+                    int oldSeason = items[0].Season;
 
                     DlgEditSeason dlgEditSeason = new DlgEditSeason();
                     dlgEditSeason.Owner = window;
 
-                    if (dlgEditSeason.Execute(_season))
+                    if (dlgEditSeason.Execute(oldSeason))
                     {
                         if (dlgEditSeason.IsMovie)
                         {
@@ -619,12 +619,12 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
 
                     int episode = -1;
                     bool increment = false;
-                    int _episode = items[0].Episode;
+                    int oldEpisode = items[0].Episode;
 
                     DlgEditEpisode dlgEditEpisode = new DlgEditEpisode();
                     dlgEditEpisode.Owner = window;
 
-                    if (dlgEditEpisode.Execute(_episode))
+                    if (dlgEditEpisode.Execute(oldEpisode))
                     {
                         episode = dlgEditEpisode.Episode;
                         increment = dlgEditEpisode.IncrementEpisodeNumber;
@@ -788,12 +788,12 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
                     }
 
                     int runningTime = -1;
-                    int miniumRunningTime = items[0].RunningTime;
+                    int oldRunningTime = items[0].RunningTime;
 
                     DlgEditRunningTime dlgEditRunningTime = new DlgEditRunningTime();
                     dlgEditRunningTime.Owner = window;
 
-                    if ( dlgEditRunningTime.Execute( miniumRunningTime ) )
+                    if ( dlgEditRunningTime.Execute( oldRunningTime ) )
                     {
                         runningTime = dlgEditRunningTime.RunTime;
                     }
@@ -836,14 +836,14 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
                     }
 
                     ReleaseDate releaseDate = null;
-                    int minimumYear = items[0].ReleaseDate.Year;
-                    int minimumMonth = items[0].ReleaseDate.Month;
-                    int minimumDay = items[0].ReleaseDate.Day;
+                    int oldYear = items[0].ReleaseDate.Year;
+                    int oldMonth = items[0].ReleaseDate.Month;
+                    int oldDay = items[0].ReleaseDate.Day;
 
                     DlgEditReleaseDate dlgEditReleaseDate = new DlgEditReleaseDate();
                     dlgEditReleaseDate.Owner = window;
 
-                    if (dlgEditReleaseDate.Execute(minimumYear, minimumMonth, minimumDay))
+                    if (dlgEditReleaseDate.Execute(oldYear, oldMonth, oldDay))
                     {
                         releaseDate = new ReleaseDate(dlgEditReleaseDate.RelDate);
                     }
@@ -887,24 +887,24 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
                     }
 
                     List<GenreInSomething> genres = null;
-                    bool addEach = true;
+                    bool replace = true;
 
                     // The seed list is a new list, so the dialog's edits to it do not change the
                     // first item's Genres list itself.
-                    List<GenreInSomething> _genres = new List<GenreInSomething>();
+                    List<GenreInSomething> oldGenres = new List<GenreInSomething>();
                     if (items[0].Genres != null)
                     {
                         foreach (GenreInSomething g in items[0].Genres)
                         {
-                            _genres.Add(g);
+                            oldGenres.Add(g);
                         }
                     }
 
                     DlgEditVGenreList dlg = new DlgEditVGenreList();
                     dlg.Owner = window;
 
-                    genres = dlg.Execute(_genres, availableGenres);
-                    addEach = dlg.Replace;
+                    genres = dlg.Execute(oldGenres, availableGenres);
+                    replace = dlg.Replace;
 
                     // A null result from the dialog means it was cancelled.
                     if (genres == null)
@@ -917,7 +917,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
                         // When the dialog's Replace is set, each program's genres are cleared and
                         // refilled with the chosen ranks. Otherwise the chosen genres are added to
                         // the existing ones with rank 0. GenresRectify runs in both cases.
-                        if (addEach)
+                        if (replace)
                         {
                             program.Genres.Clear();
                             foreach (GenreInSomething genre in genres)
@@ -963,22 +963,22 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
                     }
 
                     List<ParticipantInSomething> participants = null;
-                    bool addEach = true;
+                    bool replace = true;
 
-                    List<ParticipantInSomething> _participants = new List<ParticipantInSomething>();
+                    List<ParticipantInSomething> oldParticipants = new List<ParticipantInSomething>();
                     if (items[0].Participants != null)
                     {
-                        foreach (ParticipantInSomething g in items[0].Participants)
+                        foreach (ParticipantInSomething participant in items[0].Participants)
                         {
-                            _participants.Add(g);
+                            oldParticipants.Add(participant);
                         }
                     }
 
                     DlgEditVParticipantList dlg = new DlgEditVParticipantList();
                     dlg.Owner = window;
 
-                    participants = dlg.Execute(_participants, VParticipants);
-                    addEach = dlg.Replace;
+                    participants = dlg.Execute(oldParticipants, VParticipants);
+                    replace = dlg.Replace;
 
                     if (participants == null)
                     {
@@ -990,7 +990,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
                         // This follows the same Replace and append rule as the genres: the list is
                         // replaced with ranks, or appended with rank 0. ParticipantsRectify then
                         // runs on each program.
-                        if (addEach)
+                        if (replace)
                         {
                             program.Participants.Clear();
                             foreach (ParticipantInSomething participant in participants)

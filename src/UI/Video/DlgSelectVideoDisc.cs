@@ -40,7 +40,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
         private ObservableCollection<SearchTVShows_Entry> _tvShows = new ObservableCollection<SearchTVShows_Entry>();
 
         private object _fetcher = null;
-        private DriveInfo _selecedDrive = null;
+        private DriveInfo _selectedDrive = null;
 
         private SourceInformation _sourceInfo = null;
         private ImportInformation _importInfo = null;
@@ -297,10 +297,10 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
 
         public DriveInfo SelectedDrive
         {
-            get { return this._selecedDrive; }
+            get { return this._selectedDrive; }
             private set
             {
-                this._selecedDrive = value;
+                this._selectedDrive = value;
                 // Changing the drive cascades: clearing SourceInfo also clears ImportInfo, so no
                 // metadata from a previous disc survives a new selection.
                 this.SourceInfo = null;
@@ -316,7 +316,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
                         MessageBox.Show(msg, L("Optical Drive Error"), MessageBoxButton.OK, MessageBoxImage.Error);
                     // A rejected drive is reset to null, which keeps Next disabled.
                     if (msg != null)
-                        this._selecedDrive = null;
+                        this._selectedDrive = null;
                 }
                 SelectDrive_CheckOK();
             }
@@ -685,7 +685,7 @@ namespace EltaTo.AMS.VideoImportUtility2.UI.Video
 
         private void txtTitle_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Enter || e.Key == Key.Return)
             {
                 // Ctrl+Enter, with no other modifier, treats the title text as a file name and
                 // fills the fields from what DeductionTool_ForFiles deduces.
